@@ -39,7 +39,7 @@ namespace ZalveRex
             var command = ReadCommand(url, shortcuts);
             if (command.Response == CommandResponse.NotRecognized)
             {
-                MetroMessageBox.Show(Resources.CommandNotRecognized + "\n" + url, "ZalveRex");
+                MetroMessageBox.Show(string.Format(Resources.CommandNotRecognized, url), "ZalveRex");
             }
             else if (command.Response == CommandResponse.IncorrectId)
             {
@@ -138,7 +138,7 @@ namespace ZalveRex
                         }
                     }
                     while (!error.StartsWith("RegistrationError"));
-                    MetroMessageBox.Show(owner, Resources.UrlProtocolNotRegistered + "\n\n" + error.Remove(0, "RegistrationError ".Length).Replace(";", "\r\n"));
+                    MetroMessageBox.Show(owner, string.Format(Resources.UrlProtocolNotRegistered, error.Remove(0, "RegistrationError ".Length).Replace(";", "\r\n")));
                 }
             }
         }
@@ -372,7 +372,7 @@ namespace ZalveRex
                 case "sleep":
                     if (!System.Windows.Forms.Application.SetSuspendState(PowerState.Suspend, false, false))
                     {
-                        MetroMessageBox.Show(Resources.CouldNotSleep, "ZalveRex");
+                        MetroMessageBox.Show(string.Format(Resources.CouldNotSleep, urlParts[0]), "ZalveRex");
                     }
                     command.Response = CommandResponse.Handled;
                     break;
@@ -380,7 +380,7 @@ namespace ZalveRex
                 case "hibernate":
                     if (!System.Windows.Forms.Application.SetSuspendState(PowerState.Hibernate, false, false))
                     {
-                        MetroMessageBox.Show(Resources.CouldNotHibernate, "ZalveRex");
+                        MetroMessageBox.Show(string.Format(Resources.CouldNotHibernate, urlParts[0]), "ZalveRex");
                     }
                     command.Response = CommandResponse.Handled;
                     break;

@@ -20,7 +20,7 @@ namespace ZalveRex.Views
             lnkWebsite.NavigateUri = new Uri(Properties.Resources.AppWebsiteUrl);
             lnkEmail.NavigateUri = new Uri(Properties.Resources.SupportEmailUrl);
             var version = Assembly.GetExecutingAssembly().GetName().Version;
-            tblkVersion.Text = Properties.Resources.AppVersion + " " + version.Major + "." + version.Minor + "." + version.Build;
+            tblkVersion.Text = string.Format(Properties.Resources.AppVersion, version.Major + "." + version.Minor + "." + version.Build);
         }
 
         private void Hyperlink_Navigate(object sender, RequestNavigateEventArgs e)
