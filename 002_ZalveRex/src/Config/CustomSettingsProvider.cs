@@ -28,18 +28,11 @@ namespace ZalveRex.Config
             base.Initialize(name ?? "CustomSettingsProvider", config);
         }
 
-        private static string SettingsFile
-        {
-            get
-            {
-                Assembly assembly = Assembly.GetExecutingAssembly();
-                return Path.Combine(
-                    Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                    assembly.GetCustomAttribute<AssemblyCompanyAttribute>().Company,
-                    assembly.GetCustomAttribute<AssemblyProductAttribute>().Product,
-                    "user.config");
-            }
-        }
+        private static readonly string SettingsFile = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+            Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyCompanyAttribute>().Company,
+            Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyProductAttribute>().Product,
+            "user.config");
 
         public override SettingsPropertyValueCollection GetPropertyValues(SettingsContext context, SettingsPropertyCollection collection)
         {
