@@ -67,12 +67,10 @@ namespace Updater
                 Directory.Delete(programDataFolder, true);
             Directory.CreateDirectory(programDataFolder);
 
-            using (_webClient = new WebClient())
-            {
-                _webClient.DownloadFileAsync(new Uri(LatestUpdateInfo.BaseUrl + LatestUpdateInfo.FileName), Path.Combine(programDataFolder, "update.zip"));
-                _webClient.DownloadProgressChanged += OnDownloadProgressChanged;
-                _webClient.DownloadFileCompleted += OnDownloadCompleted;
-            }
+            _webClient = new WebClient();
+            _webClient.DownloadProgressChanged += OnDownloadProgressChanged;
+            _webClient.DownloadFileCompleted += OnDownloadCompleted;
+            _webClient.DownloadFileAsync(new Uri(LatestUpdateInfo.BaseUrl + LatestUpdateInfo.FileName), Path.Combine(programDataFolder, "update.zip"));
         }
 
         private static void OnDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
@@ -82,6 +80,7 @@ namespace Updater
 
         private static void OnDownloadCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             if (e.Cancelled)
             {
                 string zipFile = Path.Combine(GetProgramDataFolder(), "update.zip");
@@ -143,7 +142,13 @@ namespace Updater
                         File.Delete(updtFile);
 
                     string thisFile = thisFolder + file.Remove(0, appDataFolder.Length);
-                    File.Replace(file, thisFile, updtFile, true);
+                    if (File.Exists(thisFile))
+                        File.Replace(file, thisFile, updtFile, true);
+                    else
+                    {
+                        Directory.CreateDirectory(Path.GetDirectoryName(thisFile));
+                        File.Move(file, thisFile);
+                    }
                     try
                     {
                         File.Delete(updtFile);

@@ -58,6 +58,7 @@ namespace ZalveRex.Tests
         public async Task DownloadedUpdateReplacesTheInstalledFiles()
         {
             var installed = Path.Combine(Path.GetDirectoryName(typeof(UpdateHandler).Assembly.Location), "update-test.txt");
+            var added = Path.Combine(Path.GetDirectoryName(installed), "update-test", "added.txt");
             File.WriteAllText(installed, "old");
             var progress = 0;
             var completed = new TaskCompletionSource<AsyncCompletedEventArgs>();
@@ -69,7 +70,7 @@ namespace ZalveRex.Tests
             {
                 using (var server = new UpdateServer())
                 {
-                    server.Files["/files/setup.zip"] = Zip("update-test.txt", "new");
+                    server.Files["/files/setup.zip"] = Zip("update-test.txt", "new", "update-test/added.txt", "added");
                     UpdateHandler.LatestUpdateInfo = new UpdateInfo { BaseUrl = server.Url + "files/", FileName = "setup.zip" };
 
                     UpdateHandler.DownloadUpdate();
@@ -84,6 +85,7 @@ namespace ZalveRex.Tests
                 UpdateHandler.UpdateApplication();
 
                 Assert.Equal("new", File.ReadAllText(installed));
+                Assert.Equal("added", File.ReadAllText(added));
                 Assert.False(Directory.Exists(UpdateFolder));
             }
             finally
@@ -91,6 +93,8 @@ namespace ZalveRex.Tests
                 UpdateHandler.DownloadProgressChanged -= onProgress;
                 UpdateHandler.DownloadCompleted -= onCompleted;
                 File.Delete(installed);
+                if (Directory.Exists(Path.GetDirectoryName(added)))
+                    Directory.Delete(Path.GetDirectoryName(added), true);
             }
         }
 
@@ -107,13 +111,14 @@ namespace ZalveRex.Tests
             Assert.False(Directory.Exists(UpdateFolder));
         }
 
-        private static byte[] Zip(string name, string content)
+        private static byte[] Zip(params string[] namesAndContents)
         {
             using (var stream = new MemoryStream())
             {
                 using (var archive = new ZipArchive(stream, ZipArchiveMode.Create))
-                using (var writer = new StreamWriter(archive.CreateEntry(name).Open()))
-                    writer.Write(content);
+                    for (var i = 0; i < namesAndContents.Length; i += 2)
+                        using (var writer = new StreamWriter(archive.CreateEntry(namesAndContents[i]).Open()))
+                            writer.Write(namesAndContents[i + 1]);
                 return stream.ToArray();
             }
         }
