@@ -87,15 +87,16 @@ namespace ZalveRex
                     catch (Exception e)
                     {
                         string debug = string.Empty;
+                        string filePath = string.IsNullOrEmpty(command.FileName) ? command.WorkingDirectory : Path.Combine(command.WorkingDirectory ?? string.Empty, command.FileName);
                         try
                         {
-                            File.OpenRead(command.WorkingDirectory + command.FileName);
+                            File.OpenRead(filePath).Dispose();
                         }
                         catch (Exception ex)
                         {
                             debug = ex.Message + "\n" + ex.GetType().FullName + "\n" + e.HResult;
                         }
-                        MetroMessageBox.Show(e.Message + "\n" + command.WorkingDirectory + command.FileName + " " + command.FileArguments + "\n\n" + e.GetType().FullName + "\n" + e.HResult + "\n\n" + debug, "ZalveRex");
+                        MetroMessageBox.Show(e.Message + "\n" + filePath + " " + command.FileArguments + "\n\n" + e.GetType().FullName + "\n" + e.HResult + "\n\n" + debug, "ZalveRex");
                     }
                 }
             }
@@ -119,7 +120,15 @@ namespace ZalveRex
                 proc.StartInfo.FileName = executingAssembly.Location;
                 proc.StartInfo.Arguments = "registerprotocol";
                 proc.StartInfo.Verb = "runas";
-                proc.Start();
+                try
+                {
+                    proc.Start();
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                    // The user declined the elevation prompt: the protocol stays unregistered.
+                    return;
+                }
 
                 NamedPipeServerStream pipeServer = new NamedPipeServerStream("ProtocolRegistration");
                 pipeServer.WaitForConnection();
@@ -192,7 +201,8 @@ namespace ZalveRex
             var command = new Command() { Response = CommandResponse.Ok };
             string appdata = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
-            var urlParts = url.Split(new string[] { "//" }, StringSplitOptions.None)[1].Split('/');
+            var urlParts = url.Split(new string[] { "//" }, StringSplitOptions.None);
+            urlParts = urlParts.Length > 1 ? urlParts[1].Split('/') : new string[] { string.Empty };
             switch (urlParts[0])
             {
                 case "launcher":
@@ -388,7 +398,7 @@ namespace ZalveRex
                 #endregion System Actions
                 case "runid":
                     Models.Shortcut shortcut = null;
-                    command.ShortcutId = urlParts[1];
+                    command.ShortcutId = urlParts.Length > 1 ? urlParts[1] : string.Empty;
                     foreach (Models.Shortcut item in shortcuts)
                     {
                         if (item.Id == command.ShortcutId)
@@ -404,7 +414,7 @@ namespace ZalveRex
                         break;
                     }
 
-                    if (shortcut.IsFile)
+                    if (shortcut.IsFile && !string.IsNullOrEmpty(shortcut.Path))
                     {
                         FileInfo fi = new FileInfo(shortcut.Path);
                         command.FileName = fi.Name;
@@ -436,7 +446,7 @@ namespace ZalveRex
             {
                 return fileName.Substring(0, fileName.Length - parts[parts.Length - 1].Length - 1);
             }
-            return string.Empty;
+            return fileName;
         }
 
         #endregion Private Methods

@@ -87,6 +87,11 @@ namespace ZalveRex.Tests
                 Assert.True(zed.RunAsAdmin);
                 Assert.True(zed.SingleInstance);
                 Assert.All(loaded, s => Assert.Same(loaded, s.CurrentShortcuts));
+
+                XDocument.Load(ShortcutsFile).Save(ShortcutsFile, SaveOptions.DisableFormatting);
+                var compact = new Shortcuts();
+                Assert.Equal(new[] { "first", "zed" }, compact.Select(s => s.Id));
+                Assert.True(compact[1].SingleInstance);
             }
             finally
             {

@@ -79,8 +79,10 @@ namespace ZalveRex.Models
 
                     // Elements are read in document order. Name must come before Id, because
                     // setting Name overwrites Id. Save writes them in that order. Unknown elements
-                    // are skipped, and missing ones keep their defaults.
-                    while (xmlShortcut.Read())
+                    // are skipped, and missing ones keep their defaults. Reading an element's
+                    // content already moves to the next node, so only other nodes are read past.
+                    xmlShortcut.Read();
+                    while (!xmlShortcut.EOF)
                         switch (xmlShortcut.Name)
                         {
                             case "Name": shortcut.Name = xmlShortcut.ReadElementContentAsString(); break;
@@ -89,7 +91,7 @@ namespace ZalveRex.Models
                             case "Arguments": shortcut.Arguments = xmlShortcut.ReadElementContentAsString(); break;
                             case "RunAsAdmin": shortcut.RunAsAdmin = xmlShortcut.ReadElementContentAsBoolean(); break;
                             case "SingleInstance": shortcut.SingleInstance = xmlShortcut.ReadElementContentAsBoolean(); break;
-                            default: break;
+                            default: xmlShortcut.Read(); break;
                         }
                     // Results are sorted by Name, so file order is not kept.
                     List.Add(shortcut);

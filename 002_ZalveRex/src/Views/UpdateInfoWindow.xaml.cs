@@ -56,14 +56,21 @@ namespace ZalveRex.Views
             UpdateHandler.DownloadProgressChanged -= OnDownloadProgressChanged;
             UpdateHandler.DownloadCompleted -= OnDownloadCompleted;
 
-            if (e.Cancelled == false)
+            if (e.Cancelled == false && e.Error == null)
             {
                 UpdateHandler.ExtractUpdate();
                 Process p = new Process();
                 p.StartInfo.FileName = Assembly.GetExecutingAssembly().Location;
                 p.StartInfo.Arguments = "update";
                 p.StartInfo.Verb = "runas";
-                p.Start();
+                try
+                {
+                    p.Start();
+                }
+                catch (Win32Exception)
+                {
+                    // The user declined the elevation prompt: the update is not applied.
+                }
             }
             this.Close();
         }
