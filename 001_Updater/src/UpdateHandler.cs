@@ -166,12 +166,12 @@ namespace Updater
             catch { }
             try
             {
-                var setupKey = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Uninstall").OpenSubKey(Properties.Resources.AppName + "_is1", true);
-                if (setupKey != null)                
-                    setupKey.SetValue("DisplayVersion", Properties.Resources.AppVersion);                
-                setupKey = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Wow6432Node").OpenSubKey("Microsoft").OpenSubKey("Windows").OpenSubKey("CurrentVersion").OpenSubKey("Uninstall").OpenSubKey(Properties.Resources.AppName + "_is1", true);
-                if (setupKey != null)                
-                    setupKey.SetValue("DisplayVersion", Properties.Resources.AppVersion);                
+                using (var setupKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\" + Properties.Resources.AppName + "_is1", true))
+                    if (setupKey != null)
+                        setupKey.SetValue("DisplayVersion", Properties.Resources.AppVersion);
+                using (var setupKey = Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall\" + Properties.Resources.AppName + "_is1", true))
+                    if (setupKey != null)
+                        setupKey.SetValue("DisplayVersion", Properties.Resources.AppVersion);
             }
             catch { }
         }
