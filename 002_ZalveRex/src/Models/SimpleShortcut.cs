@@ -95,7 +95,7 @@ namespace ZalveRex.Models
             {
                 if (_sendToPinMoreCommand == null)
                     _sendToPinMoreCommand = new RelayCommand(
-                        p => { Process.Start("pinmore://tile?title=" + this._name +
+                        p => { Process.Start("pinmore://tile?title=" + Uri.EscapeDataString(this._name) +
                                              ";url=" + this._url); if (CurrentShortcuts != null) this.CurrentShortcuts.SaveShortcutsXML(); },
                         p => !string.IsNullOrEmpty(this._url));
                 return _sendToPinMoreCommand;
