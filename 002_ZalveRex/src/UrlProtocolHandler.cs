@@ -102,8 +102,8 @@ namespace ZalveRex
             }
             if (command.Response != CommandResponse.KeepWindowOpen)
             {
-                var mainViewModel = (MainWindow)System.Windows.Application.Current.MainWindow;
-                mainViewModel.ProgramaticClose = true;
+                var mainWindow = (MainWindow)System.Windows.Application.Current.MainWindow;
+                mainWindow.ProgramaticClose = true;
                 System.Windows.Application.Current.MainWindow.Close();
             }
         }
@@ -134,11 +134,11 @@ namespace ZalveRex
                 pipeServer.WaitForConnection();
                 using (StreamReader sr = new StreamReader(pipeServer))
                 {
-                    string error;
+                    string response;
                     do
                     {
-                        error = sr.ReadLine();
-                        if (error == "ProtocolRegistered")
+                        response = sr.ReadLine();
+                        if (response == "ProtocolRegistered")
                         {
                             MetroMessageBox.Show(owner, Resources.UrlProtocolRegistered);
                             Properties.Settings.Default.ApplicationPath = executingAssembly.Location;
@@ -146,8 +146,8 @@ namespace ZalveRex
                             return;
                         }
                     }
-                    while (!error.StartsWith("RegistrationError"));
-                    MetroMessageBox.Show(owner, string.Format(Resources.UrlProtocolNotRegistered, error.Remove(0, "RegistrationError ".Length).Replace(";", "\r\n")));
+                    while (!response.StartsWith("RegistrationError"));
+                    MetroMessageBox.Show(owner, string.Format(Resources.UrlProtocolNotRegistered, response.Remove(0, "RegistrationError ".Length).Replace(";", "\r\n")));
                 }
             }
         }
@@ -157,37 +157,37 @@ namespace ZalveRex
             NamedPipeClientStream pipeClient = new NamedPipeClientStream("ProtocolRegistration");
             pipeClient.Connect();
             var executingAssembly = Assembly.GetExecutingAssembly();
-            using (StreamWriter protocol = new StreamWriter(pipeClient))
+            using (StreamWriter pipeWriter = new StreamWriter(pipeClient))
             {
                 try
                 {
-                    var LRKey = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Classes", true);
-                    LRKey.CreateSubKey("sdlauncher");
-                    var SSLKey = LRKey.OpenSubKey("sdlauncher", true);
-                    SSLKey.SetValue(null, "URL:ZalveRex protocol");
-                    SSLKey.SetValue("URL Protocol", "");
-                    SSLKey.CreateSubKey("DefaultIcon");
-                    SSLKey.OpenSubKey("DefaultIcon", true).SetValue(null, executingAssembly.Location);
-                    SSLKey.CreateSubKey("shell");
-                    var shellKey = SSLKey.OpenSubKey("shell", true);
+                    var classesKey = Registry.LocalMachine.OpenSubKey("Software").OpenSubKey("Classes", true);
+                    classesKey.CreateSubKey("sdlauncher");
+                    var protocolKey = classesKey.OpenSubKey("sdlauncher", true);
+                    protocolKey.SetValue(null, "URL:ZalveRex protocol");
+                    protocolKey.SetValue("URL Protocol", "");
+                    protocolKey.CreateSubKey("DefaultIcon");
+                    protocolKey.OpenSubKey("DefaultIcon", true).SetValue(null, executingAssembly.Location);
+                    protocolKey.CreateSubKey("shell");
+                    var shellKey = protocolKey.OpenSubKey("shell", true);
                     shellKey.CreateSubKey("open");
                     var openKey = shellKey.OpenSubKey("open", true);
                     openKey.CreateSubKey("command");
                     openKey.OpenSubKey("command", true).SetValue(null, "\"" + executingAssembly.Location + "\" \"%1\"");
                     
-                    protocol.WriteLine("ProtocolRegistered");
-                    protocol.Flush();
+                    pipeWriter.WriteLine("ProtocolRegistered");
+                    pipeWriter.Flush();
                 }
                 catch (Exception ex)
                 {
                     // Protocol registration failed. Notify the main instance so it can report it to the user.
-                    protocol.WriteLine("RegistrationError " + ex.Message + ";" + ex.StackTrace.Replace("\r\n", ";"));
-                    protocol.Flush();
+                    pipeWriter.WriteLine("RegistrationError " + ex.Message + ";" + ex.StackTrace.Replace("\r\n", ";"));
+                    pipeWriter.Flush();
                 }
                 finally
                 {
-                    var mainViewModel = (MainWindow)System.Windows.Application.Current.MainWindow;
-                    mainViewModel.ProgramaticClose = true;
+                    var mainWindow = (MainWindow)System.Windows.Application.Current.MainWindow;
+                    mainWindow.ProgramaticClose = true;
                     System.Windows.Application.Current.MainWindow.Close();
                 }
             }
