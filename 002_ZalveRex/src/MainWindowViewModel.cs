@@ -73,8 +73,7 @@ namespace ZalveRex
                 {
                     _newShortcutCommand = new ZalveRex.MVVM.RelayCommand(param =>
                     {
-                        var sc = new Shortcut();
-                        _customShortcuts.Add(sc);
+                        _customShortcuts.Add(new Shortcut());
                     }, param => true);
                 }
                 return _newShortcutCommand;

@@ -25,8 +25,7 @@ namespace ZalveRex.Views
 
         private void Hyperlink_Navigate(object sender, RequestNavigateEventArgs e)
         {
-            var destinationurl = e.Uri.AbsoluteUri;
-            Process.Start(destinationurl);
+            Process.Start(e.Uri.AbsoluteUri);
             e.Handled = true;
         }
     }

@@ -36,16 +36,16 @@ namespace ZalveRex.Views
 
         private void OnDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            uint currentFactor = 1024 * 1024;
+            uint bytesPerMegabyte = 1024 * 1024;
 
-            if (e.TotalBytesToReceive < currentFactor)
+            if (e.TotalBytesToReceive < bytesPerMegabyte)
             {
                 tblkBytes.Text = (e.BytesReceived / 1024) + "/" + (e.TotalBytesToReceive / 1024) + " KB";
             }
             else
             {
-                tblkBytes.Text = ((float)(e.BytesReceived / (float)currentFactor)).ToString("0.#") + "/" +
-                    ((float)(e.TotalBytesToReceive / (float)currentFactor)).ToString("0.#") + " MB";
+                tblkBytes.Text = (e.BytesReceived / (float)bytesPerMegabyte).ToString("0.#") + "/" +
+                    (e.TotalBytesToReceive / (float)bytesPerMegabyte).ToString("0.#") + " MB";
             }
 
             pbDownload.Value = e.ProgressPercentage;
